@@ -118,7 +118,7 @@ namespace UniLauncher
             catch
             {
                 _launcherUpdating = false;
-                LoadingText.Text = "Hazırlanıyor...";
+                LoadingText.Text = LocalizationManager.Get("Preparing");
             }
         }
 
@@ -228,7 +228,7 @@ namespace UniLauncher
         private void UpdateClientTitleImages()
         {
             // Every language other than Turkish uses the EN assets.
-            string lang = LocalizationManager.CurrentAppLanguage == AppLanguage.TurkishTurkey ? "TR" : "EN";
+            string lang = LocalizationManager.CurrentAppLanguage == AppLanguage.Turkish ? "TR" : "EN";
             string prod = _currentProduct == ProductType.Studio ? "TheStudio" : "ThePlayer";
             // For example, Studio in Turkish loads ClientTitle-TheStudioTR.png.
             var img = new BitmapImage(new Uri($"pack://application:,,,/Assets/ClientTitle-{prod}{lang}.png"));
@@ -239,7 +239,7 @@ namespace UniLauncher
         // ── Language ──────────────────────────────────────────────────────────
         private void UpdateHomeCardImages()
         {
-            string lang = LocalizationManager.CurrentAppLanguage == AppLanguage.TurkishTurkey ? "TR" : "EN";
+            string lang = LocalizationManager.CurrentAppLanguage == AppLanguage.Turkish ? "TR" : "EN";
             PlayerCardImg.Source = MakeImage($"Card-ThePlayer-Normal{lang}");
             StudioCardImg.Source = MakeImage($"Card-TheStudio-Normal{lang}");
             CommunityCardImg.Source = MakeImage($"Card-TheCommunity-Normal{lang}");
@@ -250,8 +250,8 @@ namespace UniLauncher
 
         private void LanguageButton_Click(object sender, RoutedEventArgs e)
             => LocalizationManager.CurrentAppLanguage =
-                LocalizationManager.CurrentAppLanguage == AppLanguage.TurkishTurkey
-                    ? AppLanguage.English : AppLanguage.TurkishTurkey;
+                LocalizationManager.CurrentAppLanguage == AppLanguage.Turkish
+                    ? AppLanguage.English : AppLanguage.Turkish;
 
         private void ApplyLanguage()
         {
@@ -264,7 +264,7 @@ namespace UniLauncher
 
             UpdateHomeCardImages();
 
-            string lang = LocalizationManager.CurrentAppLanguage == AppLanguage.TurkishTurkey ? "TR" : "EN";
+            string lang = LocalizationManager.CurrentAppLanguage == AppLanguage.Turkish ? "TR" : "EN";
             EarlyAccessDescText.Text = LocalizationManager.Get("EarlyAccessDesc");
             GetAccessText.Text = LocalizationManager.Get("EarlyAccessApply");
             ConfirmKeyButton.Content = LocalizationManager.Get("EarlyAccessConfirm");
@@ -357,7 +357,7 @@ namespace UniLauncher
         private void ShowEarlyAccess()
         {
             // Load the Studio title image for the early access view
-            string lang = LocalizationManager.CurrentAppLanguage == AppLanguage.TurkishTurkey ? "TR" : "EN";
+            string lang = LocalizationManager.CurrentAppLanguage == AppLanguage.Turkish ? "TR" : "EN";
             EarlyAccessStudioTitle.Source = MakeImage($"ClientTitle-TheStudio{lang}");
             KeyInputBox.Text = "";
             KeyErrorText.Text = "";
@@ -480,7 +480,7 @@ namespace UniLauncher
         }
 
         // ── Card hover (swap images + scale) ─────────────────────────────────
-        private string Lang => LocalizationManager.CurrentAppLanguage == AppLanguage.TurkishTurkey
+        private string Lang => LocalizationManager.CurrentAppLanguage == AppLanguage.Turkish
             ? "TR" : "EN";
 
         private void PlayerCard_MouseEnter(object sender, MouseEventArgs e)
