@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -21,7 +20,10 @@ namespace UniLauncher
         // Names another base address for the update server, for example a stand-in on this machine.
         private const string ServerVariable = "UNILAUNCHER_SERVER";
 
-        private static readonly HttpClient _httpClient = CreateHttpClient();
+        private static readonly HttpClient _httpClient = new()
+        {
+            Timeout = TimeSpan.FromSeconds(15)
+        };
 
         private readonly ProductType _product;
         private readonly Action<string> _log;
@@ -68,14 +70,6 @@ namespace UniLauncher
         private string ServerName => _product.ToString().ToLowerInvariant();
         private string VersionFilePath => Path.Combine(_installDir, "version.txt");
         private string ProgramPath => Path.Combine(_installDir, $"Universe{_product}.exe");
-
-        private static HttpClient CreateHttpClient()
-        {
-            var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            // As for the launcher's own check, a proxy or CDN must not answer from its cache.
-            client.DefaultRequestHeaders.CacheControl = new CacheControlHeaderValue { NoCache = true, NoStore = true };
-            return client;
-        }
 
         /// <summary>
         /// Checks the versions, then installs at once when nothing is installed and updates at
