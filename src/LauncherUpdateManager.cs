@@ -153,10 +153,10 @@ if ($uninstallKey) {{
     $guid = $uninstallKey.PSChildName
     Start-Process msiexec.exe -ArgumentList ""/x $guid /quiet /norestart"" -Wait
 }}
-Start-Process msiexec.exe -ArgumentList '/i ""{PsLiteral(tempMsi)}"" /quiet /norestart' -Wait
+$install = Start-Process msiexec.exe -ArgumentList '/i ""{PsLiteral(tempMsi)}"" /quiet /norestart' -Wait -PassThru
 $versionDir = Split-Path '{PsLiteral(VersionFilePath)}'
 if (-not (Test-Path $versionDir)) {{ New-Item -ItemType Directory -Path $versionDir -Force | Out-Null }}
-[System.IO.File]::WriteAllText('{PsLiteral(VersionFilePath)}', '{RemoteVersion}')
+if ($install.ExitCode -in 0, 3010) {{ [System.IO.File]::WriteAllText('{PsLiteral(VersionFilePath)}', '{RemoteVersion}') }}
 Remove-Item '{PsLiteral(tempMsi)}' -ErrorAction SilentlyContinue
 Start-Process '{PsLiteral(launcherExe)}'
 ";
