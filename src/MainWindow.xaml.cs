@@ -378,7 +378,10 @@ namespace UniLauncher
         {
             if (e.Key == System.Windows.Input.Key.Enter)
                 await TrySubmitKeyAsync();
+        }
 
+        private void KeyInputBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
             KeyPlaceholder.Visibility = string.IsNullOrEmpty(KeyInputBox.Text)
                 ? Visibility.Visible : Visibility.Collapsed;
         }
