@@ -374,9 +374,9 @@ namespace UniLauncher
         private async void ConfirmKeyButton_Click(object sender, RoutedEventArgs e)
             => await TrySubmitKeyAsync();
 
-        private async void KeyInputBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private async void KeyInputBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Enter)
+            if (e.Key == Key.Enter)
                 await TrySubmitKeyAsync();
         }
 
